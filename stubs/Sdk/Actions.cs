@@ -109,7 +109,7 @@ namespace PriraTor.Connectors.Sdk.Client.Actions.Upload
     public interface IFieldSet
     {
         IDictionary<string, Field> Fields { get; }
-        IEnumerable<Field> CustomFields { get; }
+        IList<Field> CustomFields { get; }
     }
 
     public interface IFieldSetDefinition

@@ -66,6 +66,8 @@ namespace PriraTor.Connectors.Sdk.UI.BrowseWindow
                         case "open":
                             if (argument == null)
                                 _presenter.Open();
+                            else if (Item(argument).ContainerType == ContainerTypes.NonContainer)
+                                Console.WriteLine(Item(argument).Name + " can't be opened");
                             else
                                 _presenter.OpenItem(Item(argument));
                             break;
