@@ -130,7 +130,7 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                 if (fields.SubFolderName != null)
                 {
                     // we'll need to search the sub-folder to find the named sub folder
-                    var folderContentsRes = driveClient.GetFolderChildrenAsync(fields.Folder.Id).GetAwaiter().GetResult();
+                    var folderContentsRes = driveClient.GetFolderChildrenAsync(fields.Folder?.Id).GetAwaiter().GetResult();
                     if (!folderContentsRes.Success)
                     {
                         context.LogUserErrorMessage(folderContentsRes?.ErrorMessage);
@@ -150,9 +150,9 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                         // check settings to see if user wants to create missing sub folders
                         if (settings.CreateMissingFolders)
                         {
-                            // The new folder is created inside the chosen folder, not the drive
-                            // root, and its id becomes the upload target.
-                            var createFolderRes = driveClient.CreateFolderAsync(fields.SubFolderName, fields.Folder.Id).GetAwaiter().GetResult();
+                            // The new folder is created inside the chosen folder, the drive root
+                            // when none is chosen, and its id becomes the upload target.
+                            var createFolderRes = driveClient.CreateFolderAsync(fields.SubFolderName, fields.Folder?.Id).GetAwaiter().GetResult();
                             if (!createFolderRes.Success)
                             {
                                 context.LogUserErrorMessage(createFolderRes?.ErrorMessage);
