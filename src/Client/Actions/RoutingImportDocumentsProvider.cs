@@ -120,9 +120,10 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                     bool? result = DialogUtil.ShowBrowseWindow(presenter, e.Context, settings.FormPosition, out file);
                     if (result == true)
                     {
-                        // Only the bare id is stored here, while Settings.Load reads this value
-                        // through ItemMoniker.Deserialise, the form the output actions store.
-                        e.NewValue = file.Id;
+                        var itemMoniker = new ItemMoniker() {Id = file.Id, Name = file.Name};
+                        // The value is stored as a serialised moniker, the form Settings.Load
+                        // deserialises.
+                        e.NewValue = itemMoniker.Serialise();
 
                         e.Context.LogDebugMessage(LogLevel.Trace,
                             $"Item returned = {file.Id}");
