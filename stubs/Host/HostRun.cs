@@ -33,7 +33,7 @@ namespace PriraTor.Connectors.Google.Drive.Stubs
 
             foreach (var arg in args.Skip(1).Where(arg => !arg.StartsWith("@")))
             {
-                var name = arg.Substring(0, Math.Max(arg.IndexOf('='), 0));
+                var name = arg.Split('=')[0];
                 var value = arg.Substring(name.Length + 1);
                 if (ConnectionSettings.Contains(name))
                     ConnectionSettings[name].Value = value;
