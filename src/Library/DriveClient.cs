@@ -185,24 +185,9 @@ namespace PriraTor.Connectors.Google.Drive.Library
         /// </summary>
         public Task<ClientResult<string>> DownloadFileAsync(string file_id, string output_directory, bool delete_server_file)
         {
-            return ExecuteAsync(async () =>
-            {
-                var file = await GetAsync(file_id).ConfigureAwait(false);
-                var path = Path.Combine(output_directory, file.Name);
-
-                using (var stream = System.IO.File.Create(path))
-                {
-                    var progress = await _service.Files.Get(file_id).DownloadAsync(stream).ConfigureAwait(false);
-                    if (progress.Exception != null)
-                        throw progress.Exception;
-                }
-
-                LogMessage(LogLevel.Debug, $"Downloaded {file_id} to {path}");
-                if (delete_server_file)
-                    await _service.Files.Delete(file_id).ExecuteAsync().ConfigureAwait(false);
-
-                return ClientResult<string>.Ok(path);
-            });
+            return ExecuteAsync(async () => ClientResult<string>.Ok(
+                await DownloadAsync(await GetAsync(file_id).ConfigureAwait(false), output_directory, delete_server_file)
+                    .ConfigureAwait(false)));
         }
 
         /// <summary>
@@ -225,10 +210,7 @@ namespace PriraTor.Connectors.Google.Drive.Library
                         (file_count_limit <= 0 || paths.Count < file_count_limit);
                     if (download)
                     {
-                        var result = await DownloadFileAsync(file.Id, output_directory, delete_server_file).ConfigureAwait(false);
-                        if (!result.Success)
-                            return ClientResult<IList<string>>.Fail(result.ErrorMessage);
-                        paths.Add(result.Value);
+                        paths.Add(await DownloadAsync(file, output_directory, delete_server_file).ConfigureAwait(false));
                     }
 
                     // A file that the download already removed is not deleted twice.
@@ -250,6 +232,27 @@ namespace PriraTor.Connectors.Google.Drive.Library
         }
 
         #region Private
+
+        /// <summary>
+        /// Writes the listed file into the directory under its own name and gives the path written.
+        /// </summary>
+        private async Task<string> DownloadAsync(File file, string output_directory, bool delete_server_file)
+        {
+            var path = Path.Combine(output_directory, file.Name);
+
+            using (var stream = System.IO.File.Create(path))
+            {
+                var progress = await _service.Files.Get(file.Id).DownloadAsync(stream).ConfigureAwait(false);
+                if (progress.Exception != null)
+                    throw progress.Exception;
+            }
+
+            LogMessage(LogLevel.Debug, $"Downloaded {file.Id} to {path}");
+            if (delete_server_file)
+                await _service.Files.Delete(file.Id).ExecuteAsync().ConfigureAwait(false);
+
+            return path;
+        }
 
         private Task<File> GetAsync(string file_id)
         {
