@@ -99,9 +99,9 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                 var result = driveClient.UploadFileAsync(document_path, settings.OutputFolder?.Id)
                     .GetAwaiter().GetResult();
 
-                // A failed upload that throws nothing is reported as Cancel, not Error; only a
-                // client that cannot be built or an exception gives Error.
-                return result.Success ? ActionResult.OK : ActionResult.Cancel;
+                // A failed upload is reported as Error, like a client that cannot be built or an
+                // exception.
+                return result.Success ? ActionResult.OK : ActionResult.Error;
             }
             catch (System.Exception ex)
             {

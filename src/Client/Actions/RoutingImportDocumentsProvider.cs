@@ -175,8 +175,7 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                         target_folder, settings.DeleteOnDownload, settings.FileCountLimit)
                     .GetAwaiter().GetResult();
 
-                // Any unsuccessful result is reported as Error with a message for the user, unlike
-                // the upload actions, which return Cancel.
+                // Any unsuccessful result is reported as Error with a message for the user.
                 if (result.Success) return ActionResult.OK;
 
 

@@ -94,8 +94,8 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                 var result = driveClient.UploadFileAsync(document_path, settings.OutputFolder?.Id)
                     .GetAwaiter().GetResult();
 
-                // A failed upload that throws nothing is reported as Cancel, not Error.
-                return result.Success ? ActionResult.OK : ActionResult.Cancel;
+                // A failed upload is reported as Error, like a client that cannot be built.
+                return result.Success ? ActionResult.OK : ActionResult.Error;
             }
             catch (System.Exception ex)
             {
