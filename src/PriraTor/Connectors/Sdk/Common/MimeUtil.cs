@@ -61,15 +61,16 @@ namespace PriraTor.Connectors.Sdk.Common
 				// Normalises "pdf" and ".pdf" alike to ".pdf" before the registry lookup.
 				extension = "." + extension.TrimStart('.');
 
-				var key = Registry.ClassesRoot.OpenSubKey(extension);
-
-				if (key != null)
+				using (var key = Registry.ClassesRoot.OpenSubKey(extension))
 				{
-					var val = key.GetValue("Content Type");
-
-					if (val != null)
+					if (key != null)
 					{
-						return val.ToString();
+						var val = key.GetValue("Content Type");
+
+						if (val != null)
+						{
+							return val.ToString();
+						}
 					}
 				}
 			}
