@@ -66,11 +66,11 @@ namespace PriraTor.Connectors.Google.Drive.UI
 				{
 					var folder = new GoogleDriveViewerItemFolder(result.Value);
 					viewer_items.Insert(0, folder);
-					var root = result.Value.Parents.First();
+					var parent_id = result.Value.Parents.First();
 
 					result =
 						await Client
-						.GetFileAsync(root)
+						.GetFileAsync(parent_id)
 						.ConfigureAwait(false);
 
 					ThrowIfFailed(result);
@@ -392,12 +392,12 @@ namespace PriraTor.Connectors.Google.Drive.UI
 						((TextInputWindowViewModel)window.DataContext)
 						.InputTerm;
 
-					var result2 =
+					var object_renamed =
 						await Client
 						.RenameObjectAsync(new_name, item.Id)
 						.ConfigureAwait(false);
 
-					ThrowIfFailed(result2);
+					ThrowIfFailed(object_renamed);
 
 					Parent.NavigateRefresh();
 					return true;
