@@ -208,7 +208,6 @@ namespace PriraTor.Connectors.Google.Drive.UI
 						CanSelect = this.PermittedSelection.Contains(BrowseTypes.FOLDER)
 					}
 					:
-					(IViewerItem)
 					new GoogleDriveViewerItemDocument(fi)
 					{
 						CanSelect = this.PermittedSelection.Contains(BrowseTypes.DOCUMENT)
@@ -334,11 +333,9 @@ namespace PriraTor.Connectors.Google.Drive.UI
 		{
 			try
 			{
-				var object_name = item.Name;
-
 				var message_result =
 					System.Windows.MessageBox.Show(
-						$"Are you sure you want to delete {object_name}?",
+						$"Are you sure you want to delete {item.Name}?",
 						"Deletion confirmation",
 						System.Windows.MessageBoxButton.YesNoCancel,
 						System.Windows.MessageBoxImage.Warning);
@@ -369,8 +366,6 @@ namespace PriraTor.Connectors.Google.Drive.UI
 		{
 			try
 			{
-				var object_name = item.Name;
-
 				var window =
 					new TextInputWindow();
 
@@ -381,7 +376,7 @@ namespace PriraTor.Connectors.Google.Drive.UI
 						"New name",
 						"Enter a new name")
 				{
-					InputTerm = object_name
+					InputTerm = item.Name
 				};
 
 				var result = window.ShowDialog();
