@@ -62,11 +62,11 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
                 // Only the folder field offers browsing; any other field name ends in Cancel.
                 if (field_name == Fields.FIELD_NAME_FOLDER)
                 {
-                    var viewModel = new UI.GoogleDriveBrowseWindowMediator(driveClient, UI.BrowseTypes.FOLDER);
-                    var controller = new BrowseWindowPresenter(viewModel, fields.Folder?.Id);
+                    var mediator = new UI.GoogleDriveBrowseWindowMediator(driveClient, UI.BrowseTypes.FOLDER);
+                    var presenter = new BrowseWindowPresenter(mediator, fields.Folder?.Id);
                     // The form position setting is passed so the dialog can restore where it was
                     // last shown.
-                    var loadModalResult = UI.DialogUtil.ShowBrowseWindow(controller, context, settings.FormPosition, out File driveFolder);
+                    var loadModalResult = UI.DialogUtil.ShowBrowseWindow(presenter, context, settings.FormPosition, out File driveFolder);
 
                     if (loadModalResult == true)
                     {
@@ -285,8 +285,8 @@ namespace PriraTor.Connectors.Google.Drive.Client.Actions
 
                 // An empty folder field falls back to the default id before deserialising; Folder
                 // is null when the text is not a valid moniker.
-                var folderName = GetFieldValue(FIELD_NAME_FOLDER, Constants.DEFAULT_ID)?.Trim();
-                Folder = ItemMoniker.DeserialiseOrNull(folderName);
+                var folderValue = GetFieldValue(FIELD_NAME_FOLDER, Constants.DEFAULT_ID)?.Trim();
+                Folder = ItemMoniker.DeserialiseOrNull(folderValue);
 
                 SubFolderName = GetFieldValue(FIELD_NAME_SUB_FOLDER_NAME, null)?.Trim();
 
